@@ -28,8 +28,8 @@ namespace WritingSystem.Tests
             return child;
         }
 
-        /// <summary>Points UserData at a new folder, optionally with saved writing; returns the file's path.</summary>
-        public static string NewUserData(string savedText = null)
+        /// <summary>Points UserData at a new folder, optionally with saved writing.</summary>
+        public static void NewUserData(string savedText = null)
         {
             MelonEnvironment.UserDataDirectory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string path = Path.Combine(MelonEnvironment.UserDataDirectory, "WritingSystem", "saved_writing.txt");
@@ -38,7 +38,6 @@ namespace WritingSystem.Tests
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
                 File.WriteAllText(path, savedText);
             }
-            return path;
         }
 
         public static InkStore LoadStore(string savedText = null)
