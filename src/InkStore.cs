@@ -169,6 +169,9 @@ namespace WritingSystem
 
         public void Save(LiveItem item)
         {
+            // Saved ink is keyed by barcode, so an item without one keeps its strokes unsaved.
+            if (item.Barcode == null)
+                return;
             SavedItem copy = new SavedItem { Barcode = item.Barcode, Title = item.Title, Kind = item.Kind };
             foreach (Stroke src in item.Strokes)
             {

@@ -1,6 +1,7 @@
 using System.Linq;
 using Il2CppSLZ.Marrow;
 using Il2CppSLZ.Marrow.Interaction;
+using Il2CppSLZ.Marrow.Pool;
 using UnityEngine;
 using Xunit;
 
@@ -25,7 +26,7 @@ namespace WritingSystem.Tests
         }
 
         [Fact]
-        public void SaveWritesTheFileThatANewStoreLoadsBack()
+        public void SaveWritesTheFileThatANewStoreLoadsBackAndPassesOverItemsWithoutABarcode()
         {
             InkStore store = Scene.LoadStore();
             LiveItem item = Track(store, Scene.SpawnChild<Magazine>("s.mag", "Big\tMag"));
@@ -38,6 +39,13 @@ namespace WritingSystem.Tests
             Assert.Equal((new Color(0.5f, 0.25f, 1f, 1f), 0.02f, true), (stroke.Color, stroke.Width, stroke.Neon));
             Assert.Equal(item.Strokes[0].Points, stroke.Points);
             Assert.Equal(item.Strokes[0].Normals, stroke.Normals);
+
+            GameObject noCrate = Scene.SpawnChild<Gun>("s.none");
+            noCrate.transform.parent.GetComponent<Poolee>().SpawnableCrate = null;
+            LiveItem unnamed = Track(store, noCrate);
+            unnamed.Strokes.Add(NewStroke(new Vector3(0f, 0f, 0f)));
+            store.Save(unnamed);
+            Assert.Equal(1, Scene.Reload().SavedCount);
         }
 
         [Fact]
