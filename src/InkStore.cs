@@ -245,7 +245,7 @@ namespace WritingSystem
                     {
                         // Fields are: 1 color, 2 width, 3 points, 4 N/M, 5 normals. Only a literal
                         // "N" means neon.
-                        Stroke stroke = new Stroke { Color = ParseColor(f[1]), Width = F(f[2]), Neon = f.Length >= 5 && f[4] == "N" };
+                        Stroke stroke = new Stroke { Color = ParseColor(f[1]), Width = ParseFloat(f[2]), Neon = f.Length >= 5 && f[4] == "N" };
                         // The trailing ';' leaves an empty entry, which is dropped here.
                         string[] pts = f[3].Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
                         for (int p = 0; p < pts.Length; p++)
@@ -254,7 +254,7 @@ namespace WritingSystem
                             // Malformed triples are skipped, and numbers that fail to parse become
                             // 0.
                             if (xyz.Length == 3)
-                                stroke.Points.Add(new Vector3(F(xyz[0]), F(xyz[1]), F(xyz[2])));
+                                stroke.Points.Add(new Vector3(ParseFloat(xyz[0]), ParseFloat(xyz[1]), ParseFloat(xyz[2])));
                         }
                         if (f.Length >= 6) // field 6: surface normals; absent on older entries
                         {
@@ -263,7 +263,7 @@ namespace WritingSystem
                             {
                                 string[] xyz = ns[n].Split(',');
                                 if (xyz.Length == 3)
-                                    stroke.Normals.Add(new Vector3(F(xyz[0]), F(xyz[1]), F(xyz[2])));
+                                    stroke.Normals.Add(new Vector3(ParseFloat(xyz[0]), ParseFloat(xyz[1]), ParseFloat(xyz[2])));
                             }
                             // normals that don't pair up with the points are dropped
                             if (stroke.Normals.Count != stroke.Points.Count)
@@ -292,11 +292,11 @@ namespace WritingSystem
                     foreach (Stroke stroke in item.Strokes)
                     {
                         // Alpha is not written; Load restores it as 1.
-                        sb.Append("S\t").Append(S(stroke.Color.r)).Append(',').Append(S(stroke.Color.g)).Append(',').Append(S(stroke.Color.b)).Append('\t').Append(S(stroke.Width)).Append('\t');
+                        sb.Append("S\t").Append(FormatFloat(stroke.Color.r)).Append(',').Append(FormatFloat(stroke.Color.g)).Append(',').Append(FormatFloat(stroke.Color.b)).Append('\t').Append(FormatFloat(stroke.Width)).Append('\t');
                         for (int p = 0; p < stroke.Points.Count; p++)
                         {
                             Vector3 v = stroke.Points[p];
-                            sb.Append(S(v.x)).Append(',').Append(S(v.y)).Append(',').Append(S(v.z)).Append(';');
+                            sb.Append(FormatFloat(v.x)).Append(',').Append(FormatFloat(v.y)).Append(',').Append(FormatFloat(v.z)).Append(';');
                         }
                         // N/M comes after the points so it lands at index 4, where Load reads it.
                         sb.Append('\t').Append(stroke.Neon ? 'N' : 'M');
@@ -305,7 +305,7 @@ namespace WritingSystem
                         for (int n = 0; n < stroke.Normals.Count; n++)
                         {
                             Vector3 v = stroke.Normals[n];
-                            sb.Append(S(v.x)).Append(',').Append(S(v.y)).Append(',').Append(S(v.z)).Append(';');
+                            sb.Append(FormatFloat(v.x)).Append(',').Append(FormatFloat(v.y)).Append(',').Append(FormatFloat(v.z)).Append(';');
                         }
                         sb.Append('\n');
                     }
@@ -323,9 +323,9 @@ namespace WritingSystem
         /// Invariant culture keeps '.' as the decimal mark so ',' stays a separator. For example,
         /// 0.123456 becomes "0.12346" and 1 becomes "1".
         /// </summary>
-        private static string S(float v) => v.ToString("0.#####", CultureInfo.InvariantCulture);
+        private static string FormatFloat(float v) => v.ToString("0.#####", CultureInfo.InvariantCulture);
 
-        private static float F(string s)
+        private static float ParseFloat(string s)
         {
             return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : 0f;
         }
@@ -336,7 +336,7 @@ namespace WritingSystem
             string[] rgb = s.Split(',');
             if (rgb.Length != 3)
                 return Color.white;
-            return new Color(F(rgb[0]), F(rgb[1]), F(rgb[2]), 1f);
+            return new Color(ParseFloat(rgb[0]), ParseFloat(rgb[1]), ParseFloat(rgb[2]), 1f);
         }
     }
 }
