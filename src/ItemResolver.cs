@@ -54,7 +54,7 @@ namespace WritingSystem
             return true;
         }
 
-        /// <summary>Barcode + display name, when the spawn descends from a cratescanned catalog object.</summary>
+        /// <summary>Barcode + display name, when the spawn comes from a spawnable crate.</summary>
         public static void Describe(Transform root, out string barcode, out string title)
         {
             barcode = null;
@@ -64,12 +64,12 @@ namespace WritingSystem
             if (root == null)
                 return;
             // The root is either the Poolee itself or an entity that may sit below one.
-            Poolee pooleeOnRoot = root.GetComponent<Poolee>();
-            if (pooleeOnRoot == null)
-                pooleeOnRoot = root.GetComponentInParent<Poolee>();
-            if (pooleeOnRoot == null || pooleeOnRoot.SpawnableCrate == null)
+            Poolee poolee = root.GetComponent<Poolee>();
+            if (poolee == null)
+                poolee = root.GetComponentInParent<Poolee>();
+            if (poolee == null || poolee.SpawnableCrate == null)
                 return;
-            SpawnableCrate crate = pooleeOnRoot.SpawnableCrate;
+            SpawnableCrate crate = poolee.SpawnableCrate;
             if (crate.Barcode != null)
                 barcode = crate.Barcode.ID;
             if (!string.IsNullOrEmpty(crate.Title))
